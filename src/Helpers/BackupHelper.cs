@@ -79,9 +79,17 @@ namespace VellaTra.Helpers
             }
         }
 
+        /// <summary>
+        /// Copies a backup's ClassicUO, Desktop and Razor folders back over the install folder's.
+        /// A folder that the backup lacks is logged and passed over.
+        /// </summary>
         public static void ProcessRestore(string folder)
         {
+            string dir = VellaTraHelper.GetBackupDir() + "\\" + folder;
 
+            CopyAll(dir + "\\ClassicUO", ClassicUOHelper.GetInstallDir());
+            CopyAll(dir + "\\Desktop", VellaTraHelper.GetInstallDir() + "\\Desktop");
+            CopyAll(dir + "\\Razor", VellaTraHelper.GetInstallDir() + "\\Razor");
         }
 
         /// <summary>
@@ -129,6 +137,8 @@ namespace VellaTra.Helpers
             //Now create all of the directories
             foreach (string dirPath in Directory.GetDirectories(source, "*", SearchOption.AllDirectories))
                 Directory.CreateDirectory(dirPath.Replace(source, destination));
+            // The destination itself too, for a source that holds files but no subfolders.
+            Directory.CreateDirectory(destination);
         }
 
         /// <summary>

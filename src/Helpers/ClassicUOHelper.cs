@@ -73,17 +73,17 @@ namespace VellaTra.Helpers
         {
             try
             {
-                if (!File.Exists(GetExecutableFile())) {
-                    LogHelper.LogError("Unable to find " + GetExecutableFile());
-                    throw new Exception("Unable to find " + GetExecutableFile());
+                if (!File.Exists(GetExecutableFile(beta))) {
+                    LogHelper.LogError("Unable to find " + GetExecutableFile(beta));
+                    throw new Exception("Unable to find " + GetExecutableFile(beta));
                 }
 
                 ProcessStartInfo pInfo = new ProcessStartInfo()
                 {
-                    WorkingDirectory = Path.GetDirectoryName(GetExecutableFile()),
+                    WorkingDirectory = Path.GetDirectoryName(GetExecutableFile(beta)),
                     Arguments = GetClassicUOArgs(server, forceDriver),
                     CreateNoWindow = false,
-                    FileName = GetExecutableFile()
+                    FileName = GetExecutableFile(beta)
                 };
 
                 var process = Process.Start(pInfo);

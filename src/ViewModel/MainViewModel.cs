@@ -686,6 +686,7 @@ namespace VellaTra.ViewModel
         }
         private void DoReleaseNotes()
         {
+            ReleaseNotesVisibility = ReleaseNotesVisibility == Visibility.Visible ? Visibility.Collapsed : Visibility.Visible;
         }
 
         private void DoNewsGallery()
@@ -780,7 +781,7 @@ namespace VellaTra.ViewModel
                 {
                     AddToStatus("Launching the game client..", true, true, true);
                 }
-                var processId = ClassicUOHelper.RunClassicUO(server, VellaTraHelper.GetForceDriver(), _jwtToken, false);
+                var processId = ClassicUOHelper.RunClassicUO(server, VellaTraHelper.GetForceDriver(), _jwtToken, beta);
                 TokenManager.SendTokenToClient(_jwtToken);
                 AddToStatus("..done", true, true, false);
             }           
@@ -1126,9 +1127,41 @@ namespace VellaTra.ViewModel
         }
 
         /// <summary>
-        /// restore a backup
+        /// start the restore of the selected backup
         /// </summary>
-        private void DoProcessRestore() { }
+        private void DoProcessRestore()
+        {
+            var restoreWorker = new BackgroundWorker();
+            restoreWorker.DoWork += PerformRestore;
+            restoreWorker.RunWorkerCompleted += PerformRestoreCompleted;
+            restoreWorker.RunWorkerAsync();
+        }
+
+        /// <summary>
+        /// background restore complete
+        /// </summary>
+        private void PerformRestoreCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            ProgressBarIndeterminateVisibility = Visibility.Collapsed;
+            if (e.Error != null)
+            {
+                LogHelper.LogError(e.Error);
+                AddToStatus("Restore failed. Please review the logs.", true, true, false);
+                return;
+            }
+            AddToStatus("Restore complete", true, true, false);
+        }
+
+        /// <summary>
+        /// restore the selected backup in the background
+        /// </summary>
+        private void PerformRestore(object sender, DoWorkEventArgs e)
+        {
+            var folder = BackupList[BackupIndex].Split(' ')[0];
+            AddToStatus("Restoring backup " + folder + ", please wait.. ", false, true, false);
+            ProgressBarIndeterminateVisibility = Visibility.Visible;
+            BackupHelper.ProcessRestore(folder);
+        }
 
         /// <summary>
         /// open backup folder
