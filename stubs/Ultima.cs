@@ -10,7 +10,7 @@ namespace Ultima
 {
     public static class Files
     {
-        public static string MulPath { get; private set; }
+        internal static string MulPath { get; private set; }
 
         public static void SetMulPath(string path)
         {
