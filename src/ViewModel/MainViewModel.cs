@@ -751,6 +751,7 @@ namespace VellaTra.ViewModel
             //update razor
             VellaTraHelper.DisableRazor = DisableRazor;
 
+            VellaTraHelper.UpdateRelease(SelectedRelease);
             var beta = VellaTraHelper.UseBeta();
 
             if (OpenMultipleClients)
@@ -798,7 +799,6 @@ namespace VellaTra.ViewModel
                 VellaTraHelper.UpdateLauncherAction(0);
             }
 
-            VellaTraHelper.UpdateRelease(SelectedRelease);
             VellaTraHelper.UpdateOpenMultiple(OpenMultipleClients);
             VellaTraHelper.UpdateOpenOnAuth(OpenOnAuth);
 
@@ -844,8 +844,8 @@ namespace VellaTra.ViewModel
             var tokenHandler = new JwtSecurityTokenHandler();
             var tokenDetail = tokenHandler.ReadJwtToken(token);
 
-            var discordId = tokenDetail.Payload["discord_id"];
-            var discordUsername = tokenDetail.Payload["discord_user"];
+            tokenDetail.Payload.TryGetValue("discord_id", out var discordId);
+            tokenDetail.Payload.TryGetValue("discord_user", out var discordUsername);
 
             if (discordId != null && discordUsername != null)
             {
@@ -1795,9 +1795,12 @@ namespace VellaTra.ViewModel
 
                 lock (syncObject)
                 {
-                    // Start the download and wait until the ProgressCompleted event pulses the syncObject.
-                    client.StartDownload();
+                    // Start the download and wait until the ProgressCompleted event, or a failed download, pulses the syncObject; a failure is thrown to the caller.
+                    var download = client.StartDownload();
+                    download.ContinueWith(t => { lock (syncObject) { Monitor.Pulse(syncObject); } }, TaskContinuationOptions.NotOnRanToCompletion);
                     Monitor.Wait(syncObject);
+                    if (download.IsFaulted || download.IsCanceled)
+                        download.GetAwaiter().GetResult();
                 }
 
             }
