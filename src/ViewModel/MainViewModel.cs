@@ -188,13 +188,13 @@ namespace VellaTra.ViewModel
             {
                 "https://zalsalin.nyc3.cdn.digitaloceanspaces.com/client",
                 "https://zalsalin.nyc3.digitaloceanspaces.com/client",
-                "http://zalsalin.nyc3.digitaloceanspaces.com/client"
+                "https://zalsalin.nyc3.digitaloceanspaces.com/client"
             };
             EVROLINUpdateUrls = new List<string>
             {
                 "https://zalsalin.nyc3.digitaloceanspaces.com/client/payload.json",
                 "https://zalsalin.nyc3.cdn.digitaloceanspaces.com/client/payload.json",
-                "http://zalsalin.nyc3.digitaloceanspaces.com/client/payload.json"
+                "https://zalsalin.nyc3.digitaloceanspaces.com/client/payload.json"
             };
 
             ProgressBarIndeterminateVisibility = Visibility.Collapsed;
@@ -842,7 +842,8 @@ namespace VellaTra.ViewModel
 
             // Decode the JWT Paload section from the token
             var tokenHandler = new JwtSecurityTokenHandler();
-            var tokenDetail = tokenHandler.ReadJwtToken(token);
+            // A token that is no JWT at all reads as one without claims.
+            var tokenDetail = tokenHandler.CanReadToken(token) ? tokenHandler.ReadJwtToken(token) : new JwtSecurityToken();
 
             tokenDetail.Payload.TryGetValue("discord_id", out var discordId);
             tokenDetail.Payload.TryGetValue("discord_user", out var discordUsername);
@@ -1036,7 +1037,7 @@ namespace VellaTra.ViewModel
             {
                 Title = "Select Backup Folder:",
                 IsFolderPicker = true,
-                InitialDirectory = EvrolinPath,
+                InitialDirectory = BackupPath,
 
                 AddToMostRecentlyUsedList = false,
                 AllowNonFileSystemItems = false,
@@ -1105,6 +1106,12 @@ namespace VellaTra.ViewModel
         private void PerformBackupCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             ProgressBarIndeterminateVisibility = Visibility.Collapsed;
+            if (e.Error != null)
+            {
+                LogHelper.LogError(e.Error);
+                AddToStatus("Backup failed. Please review the logs.", true, true, false);
+                return;
+            }
             AddToStatus("Backup complete", true, true, false);
         }
 
@@ -1194,12 +1201,15 @@ namespace VellaTra.ViewModel
             if (File.Exists(geoMap))
             {
                 AddToStatus("UORGeoSurvey.csv.x -> UORGeoSurvey.csv", true, true, false);
+                // An updated .x file replaces the map enabled before it.
+                File.Delete(System.IO.Path.Combine(ClassicUOHelper.GetClientDataFolder(), "UORGeoSurvey.csv"));
                 File.Move(geoMap, System.IO.Path.Combine(ClassicUOHelper.GetClientDataFolder(), "UORGeoSurvey.csv"));
             }
 
             if (File.Exists(oakMap))
             {
                 AddToStatus("UOROakMap.csv.x -> UOROakMap.csv", true, true, false);
+                File.Delete(System.IO.Path.Combine(ClassicUOHelper.GetClientDataFolder(), "UOROakMap.csv"));
                 File.Move(oakMap, System.IO.Path.Combine(ClassicUOHelper.GetClientDataFolder(), "UOROakMap.csv"));
             }
 
@@ -1231,8 +1241,9 @@ namespace VellaTra.ViewModel
             var bmpFiles = Directory.GetFiles(folder, "*.bmp");
             foreach (var bmp in bmpFiles)
             {
-                var inputImage = new Bitmap(bmp);
-                inputImage = Utils.ConvertBmp(inputImage);
+                Bitmap inputImage;
+                using (var original = new Bitmap(bmp))
+                    inputImage = Utils.ConvertBmp(original);
                 var dex = Convert.ToInt32(System.IO.Path.GetFileNameWithoutExtension(bmp), 16);
 
                 if (modFolder.Contains("GUMP_"))
@@ -1859,7 +1870,7 @@ namespace VellaTra.ViewModel
         }
 
         /// <summary>
-        /// fetch the latest payload, falling back to http
+        /// fetch the latest payload, falling back to the backup source
         /// </summary>
         public void UpdatePayload()
         {
@@ -1884,9 +1895,9 @@ namespace VellaTra.ViewModel
                 {
                     EvrolinModel.UpdateModel(SelectedRelease == 1 ? url.Replace("payload.json", "payload-beta.json") : url);
                 }
-                catch
+                catch (Exception backupEx)
                 {
-                    LogHelper.LogError(ex);
+                    LogHelper.LogError(backupEx);
                     AddToStatus("Unable to pull from backup, is your connection down?", true, true, false);
                 }                
             }                             
