@@ -39,7 +39,7 @@ namespace VellaTra.ViewModel
         public List<string> EVROLINResourceUrls;
         private static EvrolinModel _evrolinModel;
         private readonly IDialogCoordinator _dialogCoordinator;
-        private readonly DispatcherTimer _dispatch; //news banner gallery timer
+        private readonly DispatcherTimer _newsBannerTimer;
         private System.Timers.Timer _jwtTokenTimer;
         private BackgroundWorker _callbackListenerWorker;
         public RelayCommand InstallUpdateCommand { get; set; }
@@ -168,7 +168,7 @@ namespace VellaTra.ViewModel
             }
         }
         public ObservableCollection<EvrolinFile> FilesToUpdate { get; set; }
-        private bool _surpressUpdateDialog { get; set; }
+        private bool _suppressUpdateDialog { get; set; }
         private bool _validLogin {  get; set; }
         private string _jwtToken { get; set; }
         private string _discordId { get; set; }
@@ -299,23 +299,23 @@ namespace VellaTra.ViewModel
                     AddToStatus("You are running the latest version of ZalsaLin v" + VellaTraHelper.GetEvrolinVersion(), true, true, false);
                 }
 
-                _dispatch = new DispatcherTimer
+                _newsBannerTimer = new DispatcherTimer
                 {
                     Interval = TimeSpan.FromSeconds(10),
                 };
-                _dispatch.Tick += (o, args) =>
+                _newsBannerTimer.Tick += (o, args) =>
                 {
                     if((NewsFlipIndex + 1) >= EvrolinModel.EvrolinPayload.News.Count)
                     {
                         NewsFlipIndex = 0;
-                        _dispatch.Stop();
+                        _newsBannerTimer.Stop();
                     }
                     else
                     {
                         NewsFlipIndex++;
                     }
                 };
-                _dispatch.Start();
+                _newsBannerTimer.Start();
 
                 var checkTimer = 1000 * 120; // 120 seconds
                 _jwtTokenTimer = new System.Timers.Timer(checkTimer);
@@ -363,7 +363,7 @@ namespace VellaTra.ViewModel
             OpenMultipleClients = VellaTraHelper.OpenMultipleClients();
             OpenOnAuth = VellaTraHelper.OpenOnAuth();
 
-            if ((VellaTraHelper.UseBeta() == false))
+            if (!VellaTraHelper.UseBeta())
             {
                 SelectedRelease = 0;
             }
@@ -386,7 +386,7 @@ namespace VellaTra.ViewModel
             PerformBackupCommand = new RelayCommand(DoProcessBackup, () => true);
             PerformRestoreCommand = new RelayCommand(DoProcessRestore, () => true);
             OpenBackupFolderCommand = new RelayCommand(DoOpenBackupFolder, () => true);
-            ApplyMods = new RelayCommand(DoApplyMaps, () => true);
+            ApplyMods = new RelayCommand(DoApplyMods, () => true);
             EnableMaps = new RelayCommand(DoEnableMaps, () => true);
             BackupList = new ObservableCollection<string>();
 
@@ -707,7 +707,7 @@ namespace VellaTra.ViewModel
             }
             catch (Exception ex)
             {
-                VellaTra.Helpers.LogHelper.LogError(ex.Message);
+                LogHelper.LogError(ex.Message);
             }
         }
 
@@ -764,11 +764,11 @@ namespace VellaTra.ViewModel
                 {
                     AddToStatus("Launching three game clients..", true, true, false);
                 }
-                var processId = ClassicUOHelper.RunClassicUO(server, VellaTraHelper.GetForceDriver(), _jwtToken, beta);
+                ClassicUOHelper.RunClassicUO(server, VellaTraHelper.GetForceDriver(), _jwtToken, beta);
                 TokenManager.SendTokenToClient(_jwtToken);
-                processId = ClassicUOHelper.RunClassicUO(server, VellaTraHelper.GetForceDriver(), _jwtToken, beta);
+                ClassicUOHelper.RunClassicUO(server, VellaTraHelper.GetForceDriver(), _jwtToken, beta);
                 TokenManager.SendTokenToClient(_jwtToken);
-                processId = ClassicUOHelper.RunClassicUO(server, VellaTraHelper.GetForceDriver(), _jwtToken, beta);
+                ClassicUOHelper.RunClassicUO(server, VellaTraHelper.GetForceDriver(), _jwtToken, beta);
                 TokenManager.SendTokenToClient(_jwtToken);
                 AddToStatus("..done", true, true, false);
             }
@@ -782,7 +782,7 @@ namespace VellaTra.ViewModel
                 {
                     AddToStatus("Launching the game client..", true, true, true);
                 }
-                var processId = ClassicUOHelper.RunClassicUO(server, VellaTraHelper.GetForceDriver(), _jwtToken, beta);
+                ClassicUOHelper.RunClassicUO(server, VellaTraHelper.GetForceDriver(), _jwtToken, beta);
                 TokenManager.SendTokenToClient(_jwtToken);
                 AddToStatus("..done", true, true, false);
             }           
@@ -840,7 +840,7 @@ namespace VellaTra.ViewModel
             _listenerEnabled = false;
             var token = (string)e.Result;
 
-            // Decode the JWT Paload section from the token
+            // Decode the JWT payload section from the token
             var tokenHandler = new JwtSecurityTokenHandler();
             // A token that is no JWT at all reads as one without claims.
             var tokenDetail = tokenHandler.CanReadToken(token) ? tokenHandler.ReadJwtToken(token) : new JwtSecurityToken();
@@ -916,10 +916,10 @@ namespace VellaTra.ViewModel
                         }
 
                         var message = "The ZalsaLin launcher should now be authorized. You can close this window or go back.";
-                        var EvrolinLoginUrl = EvrolinModel.EvrolinPayload.Config.LoginUrl;
-                        if (EvrolinLoginUrl.EndsWith("/"))
+                        var loginUrl = EvrolinModel.EvrolinPayload.Config.LoginUrl;
+                        if (loginUrl.EndsWith("/"))
                         {
-                            EvrolinModel.EvrolinPayload.Config.LoginUrl = EvrolinLoginUrl.Substring(0, EvrolinLoginUrl.Length - 1);
+                            EvrolinModel.EvrolinPayload.Config.LoginUrl = loginUrl.Substring(0, loginUrl.Length - 1);
                         }
                         var redirectUrl = EvrolinModel.EvrolinPayload.Config.LoginUrl + "/auth-success";
 
@@ -1222,12 +1222,12 @@ namespace VellaTra.ViewModel
         /// <summary>
         /// start the background mod process
         /// </summary>
-        private void DoApplyMaps()
+        private void DoApplyMods()
         {
-            var backupWorker = new BackgroundWorker();
-            backupWorker.DoWork += ApplySelectedMods;
-            backupWorker.RunWorkerCompleted += ApplySelectedModsCompleted;
-            backupWorker.RunWorkerAsync();
+            var modsWorker = new BackgroundWorker();
+            modsWorker.DoWork += ApplySelectedMods;
+            modsWorker.RunWorkerCompleted += ApplySelectedModsCompleted;
+            modsWorker.RunWorkerAsync();
             return;
         }
 
@@ -1505,7 +1505,7 @@ namespace VellaTra.ViewModel
                 {
                     AddToStatus("Installing ZalsaLin..", true, true, false);
                     var zip = "ZalsaLin-latest.zip";
-                    var localUrl = EVROLINResourceUrls[(int)EvrolinModel.EvrolinPayload.Config.ClientSource] + "/" + zip;
+                    var localUrl = EVROLINResourceUrls[EvrolinModel.EvrolinPayload.Config.ClientSource] + "/" + zip;
                     var dw = System.IO.Path.Combine(EvrolinPath, zip);
                     AddToStatus("Downloading " + zip + ", this make take a few minutes..", true, true, true);
 
@@ -1545,7 +1545,7 @@ namespace VellaTra.ViewModel
                                 }
                                 Directory.CreateDirectory(System.IO.Path.GetDirectoryName(filePath));
 
-                                AddToStatus($"{filePath}" ?? "", false, true, false);
+                                AddToStatus(filePath, false, true, false);
                                 file.ExtractToFile(filePath, true);
                                 AddToStatus("..done", true, true, false);
                             }
@@ -1723,7 +1723,7 @@ namespace VellaTra.ViewModel
                 EvrolinModel.EvrolinPayload.Config.ClientSource = (int)ClientSource.HTTP;
             }
 
-            switch ((int)EvrolinModel.EvrolinPayload.Config.ClientSource)
+            switch (EvrolinModel.EvrolinPayload.Config.ClientSource)
             {
                 case (int)ClientSource.DO:
                     AddToStatus(string.Format("Source: DO ({0})", EvrolinModel.EvrolinPayload.Config.ClientSource), true, true, false);
@@ -1738,7 +1738,7 @@ namespace VellaTra.ViewModel
 
             foreach (var evrolinFile in FilesToUpdate)
             {
-                var localUrl = EVROLINResourceUrls[(int)EvrolinModel.EvrolinPayload.Config.ClientSource] + "/" + evrolinFile.Name.Replace("\\","/");
+                var localUrl = EVROLINResourceUrls[EvrolinModel.EvrolinPayload.Config.ClientSource] + "/" + evrolinFile.Name.Replace("\\","/");
                 var filepath = System.IO.Path.Combine(EvrolinPath, evrolinFile.ToString());
 
                 try
@@ -1773,7 +1773,7 @@ namespace VellaTra.ViewModel
         /// </summary>
         public void DownloadFileHttpClient(string url, string destination)
         {
-            using (var client = new VellaTra.Helpers.HttpClientHelper(url, destination))
+            using (var client = new HttpClientHelper(url, destination))
             {
                 // Subscribe to the ProgressChanged event
                 client.ProgressChanged += (totalFileSize, totalBytesDownloaded, progressPercentage) =>
@@ -1917,7 +1917,7 @@ namespace VellaTra.ViewModel
 
             if (log)
             {
-                VellaTra.Helpers.LogHelper.LogInfo(str);
+                LogHelper.LogInfo(str);
             }
         }
         #endregion
@@ -1961,12 +1961,12 @@ namespace VellaTra.ViewModel
                 var index = random.Next(Questions.Count);
 
                 var result = _dialogCoordinator.ShowInputAsync(this, "Iolo asks..", Questions.ElementAt(index).Key, settings: mySettings);
-                var question = result.Result;
-                if (question != null)
+                var reply = result.Result;
+                if (reply != null)
                 {
                     var answer = Questions.ElementAt(index).Value;
 
-                    if (question.Equals(answer, StringComparison.OrdinalIgnoreCase))
+                    if (reply.Equals(answer, StringComparison.OrdinalIgnoreCase))
                     {
                         TabVisibility = Visibility.Visible;
                         VellaTraHelper.AllHailIolo();
@@ -2040,7 +2040,7 @@ namespace VellaTra.ViewModel
                 };
 
                 var mdr = MessageDialogResult.Affirmative;
-                if (!_surpressUpdateDialog)
+                if (!_suppressUpdateDialog)
                 {
                     var result = _dialogCoordinator.ShowMessageAsync(this, 
                         "Update ZalsaLin", 
@@ -2055,7 +2055,7 @@ namespace VellaTra.ViewModel
                 {
                     if (FilesToUpdate == null || FilesToUpdate.Count == 0)
                     {
-                        _surpressUpdateDialog = true;
+                        _suppressUpdateDialog = true;
                         DoInstallUpdate();
                     }
                     else
@@ -2064,7 +2064,7 @@ namespace VellaTra.ViewModel
                         AddToStatus("Starting download/update process..", true, true, false);
                         DownloadFiles();
                         AddToStatus(VellaTraHelper.GetEvrolinVersion().Equals("0.0.0.0") ? "Error: Unable to verify latest version, can't read uondversion.txt" : "You are running the latest version of ZalsaLin v" + VellaTraHelper.GetEvrolinVersion(), true, true, true);
-                        _surpressUpdateDialog = false;
+                        _suppressUpdateDialog = false;
                     }
                 }
                 else
