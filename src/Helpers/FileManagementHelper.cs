@@ -57,10 +57,9 @@ namespace VellaTra.Helpers
         /// </summary>
         public static string GetSizeString(long length)
         {
-            // B is only read through nameof to get the suffix text.
-            long B = 0, KB = 1024, MB = KB * 1024, GB = MB * 1024, TB = GB * 1024;
+            long KB = 1024, MB = KB * 1024, GB = MB * 1024, TB = GB * 1024;
             double size = length;
-            string suffix = nameof(B);
+            string suffix = "B";
 
             if (length >= TB)
             {

@@ -72,9 +72,9 @@ namespace VellaTra.Helpers
         }
 
         /// <summary>
-        /// Returns the folder, not the file, and creates it if it is missing on each call.
+        /// Creates the folder if it is missing, on each call.
         /// </summary>
-        public static string GetConfigFilePath()
+        public static string GetConfigDir()
         {
             string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "VellaTra");
             if (!Directory.Exists(folder))
@@ -85,7 +85,7 @@ namespace VellaTra.Helpers
 
         public static string ConfigFile()
         {
-            return Path.Combine(GetConfigFilePath(), "launchersettings.json");
+            return Path.Combine(GetConfigDir(), "launchersettings.json");
         }
 
         public static void SaveConfig()

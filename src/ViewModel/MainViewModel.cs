@@ -1585,7 +1585,7 @@ namespace VellaTra.ViewModel
             }
             catch (Exception ex)
             {
-                System.Windows.MessageBox.Show("Unexpected error. Please review generated log file in '" + VellaTraHelper.GetConfigFilePath() + "'");
+                System.Windows.MessageBox.Show("Unexpected error. Please review generated log file in '" + VellaTraHelper.GetConfigDir() + "'");
                 LogHelper.LogError(ex);
 
                 if (ex.InnerException != null)
