@@ -1620,13 +1620,11 @@ namespace VellaTra.ViewModel
             IsButtonEnabled = false;
             UpdatePayload();
 
-            var doWork = force;
-
             //clear list for new items
             FilesToUpdate = new ObservableCollection<EvrolinFile>();
 
             // check for updates
-            if (doWork)
+            if (force)
             {
                 FileManagementHelper.CheckDirectory(EvrolinPath);
                 AddToStatus("Comparing payload to " + EvrolinPath + ".. " , true, true, false);
